@@ -1,0 +1,38 @@
+-- WMS 数据库中本程序写入的表
+CREATE TABLE [dbo].[WCSAGVCallBackNotice] (
+    [id] NVARCHAR(50) NOT NULL PRIMARY KEY,
+    [reqcode] NVARCHAR(100) NULL,
+    [reqtime] DATETIME NULL,
+    [clientcode] NVARCHAR(100) NULL,
+    [tokencode] NVARCHAR(100) NULL,
+    [interfacename] NVARCHAR(100) NULL,
+    [method] NVARCHAR(50) NULL,
+    [taskcode] NVARCHAR(100) NULL,
+    [wbcode] NVARCHAR(100) NULL,
+    [podcode] NVARCHAR(100) NULL,
+    [areacode] NVARCHAR(100) NULL,
+    [materiallot] NVARCHAR(100) NULL,
+    [currentpositioncode] NVARCHAR(100) NULL,
+    [data] NVARCHAR(MAX) NULL,
+    [createtime] DATETIME NULL
+);
+
+CREATE TABLE [dbo].[CMD_AgvTask] (
+    [taskcode] NVARCHAR(100) NOT NULL PRIMARY KEY,
+    [reqcode] NVARCHAR(100) NULL,
+    [status] NVARCHAR(50) NULL
+);
+
+CREATE TABLE [dbo].[BASE_INTERFACELOG] (
+    [ID] NVARCHAR(50) NOT NULL PRIMARY KEY,
+    [TICKETCODE] NVARCHAR(100) NULL,
+    [ERPCODE] NVARCHAR(100) NULL,
+    [TYPEID] NVARCHAR(20) NULL,
+    [METHODNAME] NVARCHAR(100) NULL,
+    [ERRORMSG] NVARCHAR(MAX) NULL,
+    [CREATEDATE] DATETIME NULL,
+    [CREATEOWNER] NVARCHAR(50) NULL,
+    [REMARK] NVARCHAR(MAX) NULL,
+    [BO] NVARCHAR(MAX) NULL,
+    [TYPENAME] NVARCHAR(100) NULL
+);
