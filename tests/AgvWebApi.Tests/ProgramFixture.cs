@@ -29,9 +29,9 @@ namespace AgvWebApi.Tests
             {
                 try
                 {
-                    if (Http.GetAsync("").Result.IsSuccessStatusCode) break;
+                    if (Http.GetAsync("").Result.IsSuccessStatusCode && Query("SELECT 1").Count == 1) break;
                 }
-                catch (AggregateException) when (i < 120) { }
+                catch (Exception) when (i < 120) { }
                 Thread.Sleep(1000);
             }
         }
