@@ -3,7 +3,7 @@
 # 先用 README 的构建命令构建。Ctrl+C 或 SIGTERM 停止全部进程。
 set -eu
 top=$(cd "$(dirname "$0")" && pwd)
-run=${AGV_RUN_DIR:-/tmp/agvwebapi}
+run=/tmp/agvwebapi
 mkdir -p "$run/nginx"
 trap 'kill $(jobs -p) 2>/dev/null; wait' EXIT
 trap 'exit 0' INT TERM
