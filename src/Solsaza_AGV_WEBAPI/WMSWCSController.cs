@@ -168,6 +168,8 @@ namespace AgvWebApi.Controllers
             }
             catch (Exception ex)
             {
+                returnObj.success = false;
+                returnObj.errMsg = ex.Message;
                 logger.Info("QueryPalletInfo方法异常：" + ex.Message.ToString());
                 LogHelper.InsertInterFaceLog(new Base_InterFaceLog()
                 {
@@ -292,6 +294,8 @@ namespace AgvWebApi.Controllers
             }
             catch (Exception ex)
             {
+                returnObj.success = false;
+                returnObj.errMsg = ex.Message;
                 logger.Info("QueryStockInTaskNo方法异常：" + ex.Message.ToString());
                 LogHelper.InsertInterFaceLog(new Base_InterFaceLog()
                 {
@@ -427,6 +431,8 @@ namespace AgvWebApi.Controllers
             }
             catch (Exception ex)
             {
+                returnObj.success = false;
+                returnObj.errMsg = ex.Message;
                 logger.Info("QueryStockInTaskNo方法异常：" + ex.Message.ToString());
                 LogHelper.InsertInterFaceLog(new Base_InterFaceLog()
                 {
@@ -556,6 +562,8 @@ namespace AgvWebApi.Controllers
             }
             catch (Exception ex)
             {
+                returnObj.success = false;
+                returnObj.errMsg = ex.Message;
                 logger.Info("TaskStatesUpdate方法异常：" + ex.Message.ToString());
                 LogHelper.InsertInterFaceLog(new Base_InterFaceLog()
                 {
@@ -694,6 +702,8 @@ namespace AgvWebApi.Controllers
             }
             catch (Exception ex)
             {
+                returnObj.success = false;
+                returnObj.errMsg = ex.Message;
                 logger.Info("TaskStatesUpdate方法异常：" + ex.Message.ToString());
                 LogHelper.InsertInterFaceLog(new Base_InterFaceLog()
                 {
@@ -817,6 +827,8 @@ namespace AgvWebApi.Controllers
             }
             catch (Exception ex)
             {
+                returnObj.success = false;
+                returnObj.errMsg = ex.Message;
                 logger.Info("TaskStatesUpdate方法异常：" + ex.Message.ToString());
                 LogHelper.InsertInterFaceLog(new Base_InterFaceLog()
                 {

@@ -33,6 +33,22 @@ namespace AgvWebApi.Tests
             return int.Parse(Scalar("SELECT COUNT(*) FROM dbo.BASE_INTERFACELOG WHERE METHODNAME = '" + method + "' AND TYPEID = '" + typeId + "'"));
         }
 
+        // 存储过程出错时（此处把它要用的表暂时改名，替身数据库为 SQLite 语法），接口须返回失败和原因
+        void AssertFailsWithout(string table, string url, string json)
+        {
+            program.Query("ALTER TABLE " + table + " RENAME TO " + table + "_x");
+            try
+            {
+                JObject failed = Post(url, json);
+                Assert.False((bool)failed["success"]);
+                Assert.Contains(table, (string)failed["errMsg"]);
+            }
+            finally
+            {
+                program.Query("ALTER TABLE " + table + "_x RENAME TO " + table);
+            }
+        }
+
         string NewTask(string palletNo)
         {
             return (string)Post("WMSWCS/QueryStockInTaskNo", "{palletNo:'" + palletNo + "',locationFrom:'L1',stationType:'S1'}")["taskNo"];
@@ -79,6 +95,7 @@ namespace AgvWebApi.Tests
             Assert.Contains("P9999", (string)unknown["errMsg"]);
 
             Assert.Equal(logs + 3, InterfaceLogCount("QueryPalletInfo", "21"));
+            AssertFailsWithout("WMS_PalletSN", "WMSWCS/QueryPalletInfo", "{palletNo:'P0001',type:'1',locationFrom:'L1'}");
             // log4net 的 INFO 日志写入 Web.config 指定的文件
             Assert.Contains("查询托盘信息开始", File.ReadAllText(Path.Combine(program.Root, "src/Log/info.log")));
         }
@@ -91,19 +108,23 @@ namespace AgvWebApi.Tests
             string taskNo = (string)created["taskNo"];
             Assert.False(string.IsNullOrEmpty((string)created["lineId"]));
             Assert.Contains("locationFrom不能为空", (string)Post("WMSWCS/QueryStockInTaskNo", "{palletNo:'P0002'}")["errMsg"]);
+            AssertFailsWithout("WMS_Task", "WMSWCS/QueryStockInTaskNo", "{palletNo:'P0002',locationFrom:'L1',stationType:'S1'}");
 
             JObject loc = Post("WMSWCS/GetStockInLoc", "{taskNo:'" + taskNo + "',palletNo:'P0002',lineId:'" + created["lineId"] + "'}");
             Assert.True((bool)loc["success"]);
             Assert.StartsWith("A-", (string)loc["loc"]);
             Assert.False((bool)Post("WMSWCS/GetStockInLoc", "{taskNo:'T-NONE',palletNo:'P0002',lineId:'1'}")["success"]);
+            AssertFailsWithout("WMS_Task", "WMSWCS/GetStockInLoc", "{taskNo:'" + taskNo + "',palletNo:'P0002',lineId:'1'}");
 
             Assert.True((bool)Post("WMSWCS/TaskStatesUpdate", "{taskNo:'" + taskNo + "',palletNo:'P0002',state:'2',errMsg:''}")["success"]);
             Assert.Equal("2", Scalar("SELECT status FROM dbo.CMD_AgvTask WHERE taskcode = '" + taskNo + "'"));
             Assert.False((bool)Post("WMSWCS/TaskStatesUpdate", "{taskNo:'T-NONE',palletNo:'P0002',state:'2'}")["success"]);
+            AssertFailsWithout("CMD_AgvTask", "WMSWCS/TaskStatesUpdate", "{taskNo:'" + taskNo + "',palletNo:'P0002',state:'3'}");
 
             Assert.True((bool)Post("WMSWCS/AGVStatesUpdate", "{taskNo:'" + taskNo + "',aGVCarNo:'AGV1',aGVSiteId:'S9',palletNo:'P0002',status:'moving',msg:'',define1:''}")["success"]);
             Assert.Equal("moving", Scalar("SELECT status FROM dbo.CMD_AgvTask WHERE taskcode = '" + taskNo + "'"));
             Assert.Contains("aGVCarNo不能为空", (string)Post("WMSWCS/AGVStatesUpdate", "{taskNo:'" + taskNo + "',aGVSiteId:'S9',palletNo:'P0002',status:'moving'}")["errMsg"]);
+            AssertFailsWithout("CMD_AgvTask", "WMSWCS/AGVStatesUpdate", "{taskNo:'" + taskNo + "',aGVCarNo:'AGV1',aGVSiteId:'S9',palletNo:'P0002',status:'moving'}");
 
             Assert.True(InterfaceLogCount("QueryStockInTaskNo", "22") >= 2);
             Assert.True(InterfaceLogCount("GetStockInLoc", "23") >= 2);
@@ -120,6 +141,7 @@ namespace AgvWebApi.Tests
             JObject missing = Post("WMSWCS/WS_ASRS_TV", "{palletNo:'P0001',type:'1'}");
             Assert.False((bool)missing["success"]);
             Assert.Contains("stnNo不能为空", (string)missing["errMsg"]);
+            AssertFailsWithout("WMS_TVMessage", "WMSWCS/WS_ASRS_TV", "{stnNo:'ST2',palletNo:'P0001',type:'1'}");
             Assert.True(InterfaceLogCount("WS_ASRS_TV", "26") >= 2);
         }
 
