@@ -117,8 +117,8 @@ namespace AgvWebApi.Controllers
 
                 #endregion
 
-                string str1 = string.Empty;
-                string str2 = string.Empty;
+                string returnValue = string.Empty;
+                string returnMsg = string.Empty;
 
                 //1、输入参数
                 List<string> _parms = new List<string>();
@@ -133,16 +133,16 @@ namespace AgvWebApi.Controllers
                 _parms.Add("@P_ReturnMSG:");
 
                 //3、执行存储过程
-                var ds = SQLdatahelper.ExecuteProc("Proc_QueryPalletInfo", _parms, out str1, out str2);
+                var ds = SQLdatahelper.ExecuteProc("Proc_QueryPalletInfo", _parms, out returnValue, out returnMsg);
 
-                if (str1 == "0")
+                if (returnValue == "0")
                 {
                     returnObj.success = true;
                 }
                 else
                 {
                     returnObj.success = false;
-                    returnObj.errMsg = str2;
+                    returnObj.errMsg = returnMsg;
                 }
                 if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
@@ -263,8 +263,8 @@ namespace AgvWebApi.Controllers
                 }
                 #endregion
                 
-                string str1 = string.Empty;
-                string str2 = string.Empty;
+                string returnValue = string.Empty;
+                string returnMsg = string.Empty;
                 //3、输入参数
                 List<string> _parms = new List<string>();
                 _parms.Add("@P_palletNo:" + bo.palletNo);
@@ -276,15 +276,15 @@ namespace AgvWebApi.Controllers
                 _parms.Add("@P_ReturnValue:");
                 _parms.Add("@P_ReturnMSG:");
                 //4、执行存储过程
-                var ds = SQLdatahelper.ExecuteProc("Proc_QueryStockInTaskNo", _parms, out str1, out str2);
-                if (str1 == "0")
+                var ds = SQLdatahelper.ExecuteProc("Proc_QueryStockInTaskNo", _parms, out returnValue, out returnMsg);
+                if (returnValue == "0")
                 {
                     returnObj.success = true;
                 }
                 else
                 {
                     returnObj.success = false;
-                    returnObj.errMsg = str2;
+                    returnObj.errMsg = returnMsg;
                 }
                 if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
@@ -395,8 +395,8 @@ namespace AgvWebApi.Controllers
                 }
                 #endregion
                 
-                string str1 = string.Empty;
-                string str2 = string.Empty;
+                string returnValue = string.Empty;
+                string returnMsg = string.Empty;
                 //3、输入参数
                 List<string> _parms = new List<string>();
                 _parms.Add("@P_taskNo:" + bo.taskNo);
@@ -408,15 +408,15 @@ namespace AgvWebApi.Controllers
                 _parms.Add("@P_ReturnValue:");
                 _parms.Add("@P_ReturnMSG:");
                 //4、执行存储过程
-                var ds = SQLdatahelper.ExecuteProc("Proc_GetStockInLoc", _parms, out str1, out str2);
-                if (str1 == "0")
+                var ds = SQLdatahelper.ExecuteProc("Proc_GetStockInLoc", _parms, out returnValue, out returnMsg);
+                if (returnValue == "0")
                 {
                     returnObj.success = true;
                 }
                 else
                 {
                     returnObj.success = false;
-                    returnObj.errMsg = str2;
+                    returnObj.errMsg = returnMsg;
                 }
                 if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 && ds.Tables[0].Columns.Contains("Loc") && ds.Tables[0].Rows[0]["Loc"] != DBNull.Value)
                 {
@@ -535,8 +535,8 @@ namespace AgvWebApi.Controllers
                 }
                 #endregion
 
-                string str1 = string.Empty;
-                string str2 = string.Empty;
+                string returnValue = string.Empty;
+                string returnMsg = string.Empty;
                 //3、输入参数
                 List<string> _parms = new List<string>();
                 _parms.Add("@P_taskNo:" + bo.taskNo);
@@ -549,15 +549,15 @@ namespace AgvWebApi.Controllers
                 _parms.Add("@P_ReturnValue:");
                 _parms.Add("@P_ReturnMSG:");
                 //4、执行存储过程
-                var ds = SQLdatahelper.ExecuteProc("Proc_TaskStatesUpdate", _parms, out str1, out str2);
-                if (str1 == "0")
+                var ds = SQLdatahelper.ExecuteProc("Proc_TaskStatesUpdate", _parms, out returnValue, out returnMsg);
+                if (returnValue == "0")
                 {
                     returnObj.success = true;
                 }
                 else
                 {
                     returnObj.success = false;
-                    returnObj.errMsg = str2;
+                    returnObj.errMsg = returnMsg;
                 }
             }
             catch (Exception ex)
@@ -674,8 +674,8 @@ namespace AgvWebApi.Controllers
                 }
                 #endregion
 
-                string str1 = string.Empty;
-                string str2 = string.Empty;
+                string returnValue = string.Empty;
+                string returnMsg = string.Empty;
                 //3、输入参数
                 List<string> _parms = new List<string>();
                 _parms.Add("@P_taskNo:" + bo.taskNo);
@@ -689,15 +689,15 @@ namespace AgvWebApi.Controllers
                 _parms.Add("@P_ReturnValue:");
                 _parms.Add("@P_ReturnMSG:");
                 //4、执行存储过程
-                var ds = SQLdatahelper.ExecuteProc("Proc_AGVStatesUpdate", _parms, out str1, out str2);
-                if (str1 == "0")
+                var ds = SQLdatahelper.ExecuteProc("Proc_AGVStatesUpdate", _parms, out returnValue, out returnMsg);
+                if (returnValue == "0")
                 {
                     returnObj.success = true;
                 }
                 else
                 {
                     returnObj.success = false;
-                    returnObj.errMsg = str2;
+                    returnObj.errMsg = returnMsg;
                 }
             }
             catch (Exception ex)
@@ -801,8 +801,8 @@ namespace AgvWebApi.Controllers
                 }
                 #endregion
 
-                string str1 = string.Empty;
-                string str2 = string.Empty;
+                string returnValue = string.Empty;
+                string returnMsg = string.Empty;
                 //3、输入参数
                 List<string> _parms = new List<string>();
                 _parms.Add("@palletNo:" + bo.palletNo);
@@ -814,15 +814,15 @@ namespace AgvWebApi.Controllers
                 _parms.Add("@P_ReturnValue:");
                 _parms.Add("@P_ReturnMSG:");
                 //4、执行存储过程
-                var ds = SQLdatahelper.ExecuteProc("Proc_WS_ASRS_TV", _parms, out str1, out str2);
-                if (str1 == "0")
+                var ds = SQLdatahelper.ExecuteProc("Proc_WS_ASRS_TV", _parms, out returnValue, out returnMsg);
+                if (returnValue == "0")
                 {
                     returnObj.success = true;
                 }
                 else
                 {
                     returnObj.success = false;
-                    returnObj.errMsg = str2;
+                    returnObj.errMsg = returnMsg;
                 }
             }
             catch (Exception ex)
